@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 
@@ -156,5 +157,174 @@ namespace Iddk2000DotNet
         public Int32 ImageHeight;		// Image height
         public IntPtr ImageData;		// Image data pointer (pointer allocated by SDK)
         public Int32 ImageDataLen;		// Buffer image length
+    }
+
+    // Communication standard between the SDK and the device.
+    public enum IddkCommStd
+    {
+        Usb = 0x0,      // USB
+        Uart = 0x1,     // UART (serial line)
+    }
+
+
+    // Flow control of the UART communication.
+    public enum IddkFlowControl
+    {
+        None = 0x0,     // No flow control
+    }
+
+
+    // Image kind (image type of ISO/IEC 19794-6:2011).
+    public enum IddkImageKind
+    {
+        K2 = 0x2,       // VGA image: the whole sensor frame
+    }
+
+
+    // Format of image data.
+    public enum IddkImageFormat
+    {
+        MonoRaw = 0x2,      // 8-bit monochrome pixels, row by row
+        MonoJpeg2000 = 0xA, // Monochrome JPEG 2000
+    }
+
+
+    public enum IddkEyeSubtype
+    {
+        Right = 0x1,    // Right eye
+        Left = 0x2,     // Left eye
+    }
+
+
+    public enum IddkIsoRevision
+    {
+        Iso2005 = 0x1,  // ISO/IEC 19794-6:2005
+        Iso2011 = 0x2,  // ISO/IEC 19794-6:2011
+    }
+
+
+    public enum IddkCaptureMode
+    {
+        FrameBased = 0x1,   // Capture ends after the number of frames given by captureModeParam
+    }
+
+
+    public enum IddkQualityMode
+    {
+        Normal = 0x1,   // Result derived from frames of normal quality
+    }
+
+
+    public enum IddkCaptureOperationMode
+    {
+        AutoCapture = 0x1,  // The camera prepares the results itself when the capture is complete
+        StartOnly = 0x2,    // The capture only takes frames: OperateCapture prepares the results
+    }
+
+
+    public enum IddkCaptureStatus
+    {
+        Idle = 0x0,         // No capture
+        Capturing = 0x1,    // Capture is going on
+        Complete = 0x2,     // Capture is complete
+        Abort = 0x3,        // Capture was aborted
+    }
+
+
+    public enum IddkLedId
+    {
+        Green = 0x1,    // Green indicator LED
+        Red = 0x2,      // Red indicator LED
+    }
+
+
+    public enum IddkRecoveryCode
+    {
+        Camera = 0x1,   // Stop the capture and clear its results
+        Gallery = 0x2,  // Bring the gallery back to what was committed
+    }
+
+
+    // Called back with the stream images and the status of a capture.
+    public delegate void IDDKCAPTUREPROC(object sender, List<IddkImage> images, IddkCaptureStatus captureStatus, IddkResult result);
+
+
+    // IddkApi configuration parameters, see InternalIddkConfig.
+    public class IddkConfig
+    {
+        public IddkCommStd CommStd;             // Communication standard
+        public bool EnableLog;                  // Log device actions
+        public int UartBaudrate;                // UART baudrate
+        public IddkFlowControl UartFlowControl; // UART flow control
+        public bool ResetOnOpenDevice;          // Reset the device when it is opened
+    }
+
+
+    // Maps to struct IDDK_DEVICE_CONFIG in IddkTypes.h
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public class IddkDeviceConfig
+    {
+        public bool EnableStream;   // Stream images while capturing
+    }
+
+
+    // Maps to struct IDDK_DEVICE_INFO in IddkTypes.h
+    [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+    public class IddkDeviceInfo
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+        public string SerialNumber;     // Serial number of the device
+    }
+
+
+    // Integer value returned by a call.
+    public class IddkInteger
+    {
+        public int Value;
+    }
+
+
+    // Iris image, see InternalIddkImage.
+    public class IddkImage
+    {
+        public IddkImageKind ImageKind;     // Image kind
+        public IddkImageFormat ImageFormat; // Format of image data
+        public int ImageWidth;              // Image width
+        public int ImageHeight;             // Image height
+        public byte[] ImageData;            // Image data
+    }
+
+
+    // Data buffer, see InternalIddkDataBuffer.
+    public class IddkDataBuffer
+    {
+        public byte[] Data;
+    }
+
+
+    // Maps to struct IDDK_IRIS_QUALITY in IddkTypes.h
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public class IddkIrisQuality
+    {
+        public int TotalScore;  // Quality score, 0 to 100
+        public int UsableArea;  // Usable area of the image, in percent
+    }
+
+
+    // Maps to struct IDDK_COMPARISON_RESULT in IddkTypes.h
+    [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+    public class IddkComparisonResult
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+        public string EnrollId;     // Enrollee ID
+        public float Distance;      // Matching distance
+    }
+
+
+    // Maps to struct IDDK_TEMPLATE_INFO in IddkTypes.h
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public class IddkTemplateInfo
+    {
+        public IddkEyeSubtype EyeSubtype;   // Eye of the iris template
     }
 }
