@@ -93,6 +93,17 @@ static uint32_t fnv(uint32_t s, const void *p, int n)
     return s;
 }
 
+/* The committed gallery, kept in the working directory as the camera's flash memory. */
+static void flash(Dev *d, const char *mode)
+{
+    char name[32];
+    snprintf(name, sizeof name, "iddk2000-gallery%d.bin", (int)(d - devs));
+    FILE *f = fopen(name, mode);
+    if (f && *mode == 'r' && (fread(&d->committed, sizeof d->committed, 1, f) != 1 || d->committed.n > SLOTS)) d->committed.n = 0;
+    if (f && *mode == 'w') fwrite(&d->committed, sizeof d->committed, 1, f);
+    if (f) fclose(f);
+}
+
 static void scan(void)
 {
     if (ndev >= 0) return;
@@ -102,7 +113,7 @@ static void scan(void)
     for (char *t = strtok_r(list, ",", &save); t && ndev < MAXDEV; t = strtok_r(NULL, ",", &save)) {
         snprintf(devs[ndev].desc, 32, "%s", t);
         descs[ndev] = devs[ndev].desc;
-        ndev++;
+        flash(&devs[ndev++], "rb");
     }
 }
 
@@ -499,7 +510,7 @@ int Iddk_UnenrollTemplate(void *h, const char *id)
     return OK;
 }
 
-int Iddk_CommitGallery(void *h) { GET(UNLOCKED); d->committed = d->s.work; return OK; }
+int Iddk_CommitGallery(void *h) { GET(UNLOCKED); d->committed = d->s.work; flash(d, "wb"); return OK; }
 
 int Iddk_GetEnrolleeInfo(void *h, const char *id, TemplateInfo *info)
 {
