@@ -8,6 +8,7 @@
  *   IDDK2000_DEVICES  comma-separated descriptions of the attached cameras (default: one camera)
  *   IDDK2000_EYE      binary PGM (P5, 8-bit) that the camera sees, read at each StartCapture
  *                     (default eye.pgm); a missing file means no eye in front of the camera
+ * The committed gallery is kept in iddk2000-gallery<N>.bin in the working directory (the camera's flash).
  */
 #include <math.h>
 #include <stdarg.h>
