@@ -19,7 +19,7 @@
 
 #define W 640                       /* sensor size */
 #define H 480
-#define CELL 20                     /* template cell size: 32 x 24 cells, a bit each */
+#define CELL 8                      /* template cell size: 80 x 60 cells, a bit each */
 #define CODE (W / CELL * (H / CELL) / 8)
 #define TPL (5 + CODE)              /* template: magic, eye, bit code */
 #define SLOTS 8                     /* gallery slots, one template per ID */
@@ -165,20 +165,15 @@ static void quality(const unsigned char *p, Quality *q)
     q->usableArea = usable * 100 / (W * H);
 }
 
-/* A template: magic, eye, and a bit for each cell, set where the cell is brighter than the image. */
+/* A template: magic, eye, and a bit for each cell, set where the cell is brighter than the next one in its row. */
 static void makeTemplate(const unsigned char *p, int eye, unsigned char *t)
 {
-    long total = 0;
+    long cell[CODE * 8] = { 0 };
     memset(t, 0, TPL);
     memcpy(t, MAGIC, 4);
     t[4] = eye;
-    for (int i = 0; i < W * H; i++) total += p[i];
-    for (int c = 0; c < CODE * 8; c++) {
-        long cell = 0;
-        int x0 = c % (W / CELL) * CELL, y0 = c / (W / CELL) * CELL;
-        for (int y = y0; y < y0 + CELL; y++) for (int x = x0; x < x0 + CELL; x++) cell += p[y * W + x];
-        if (cell * W * H > total * CELL * CELL) t[5 + c / 8] |= 1 << c % 8;
-    }
+    for (int i = 0; i < W * H; i++) cell[i / W / CELL * (W / CELL) + i % W / CELL] += p[i];
+    for (int c = 0; c < CODE * 8; c++) if (cell[c] > cell[c - c % (W / CELL) + (c + 1) % (W / CELL)]) t[5 + c / 8] |= 1 << c % 8;
 }
 
 static int isTemplate(const Buffer *b)

@@ -30,11 +30,16 @@ namespace Iddk2000DotNet.Tests
 			api.CloseDevice();
 		}
 
-		// A generated eye: its iris texture comes from the seed.
+		// A generated eye: every eye has the same dark pupil, iris ring and bright sclera; the iris texture comes from the seed.
 		protected static byte[] Eye(int seed)
 		{
+			Random texture = new Random(seed);
 			byte[] pixels = new byte[640 * 480];
-			new Random(seed).NextBytes(pixels);
+			for (int i = 0; i < pixels.Length; i++)
+			{
+				double radius = Math.Sqrt(Math.Pow(i % 640 - 320, 2) + Math.Pow(i / 640 - 240, 2));
+				pixels[i] = (byte)(radius < 50 ? 20 : radius < 280 ? texture.Next(256) : 200);
+			}
 			return pixels;
 		}
 

@@ -70,7 +70,7 @@ namespace Iddk2000DotNet.Tests
 			Assert.Equal(IddkResult.OK, api.Compare11("bob", out float distance));
 			Assert.Equal(0, distance);
 			Assert.Equal(IddkResult.OK, api.Compare11("alice", out distance));
-			Assert.InRange(distance, 0.4f, 0.6f);
+			Assert.InRange(distance, 0.3f, 0.4f);
 
 			IddkDataBuffer aliceTemplate = new IddkDataBuffer();
 			Assert.Equal(IddkResult.OK, api.GetEnrolleeTemplate("alice", aliceTemplate));

@@ -100,7 +100,7 @@ namespace Iddk2000DotNet.Tests
 			Assert.Equal(0, distance);
 			Capture(Eye(2));
 			Assert.Equal(IddkResult.OK, api.Compare11WithEncryptedTemplate(encrypted, out distance));
-			Assert.InRange(distance, 0.4f, 0.6f);
+			Assert.InRange(distance, 0.3f, 0.4f);
 		}
 
 		[Fact]
