@@ -1815,6 +1815,7 @@ namespace Iddk2000DotNet
 				}
 				else
 				{
+					enrollIds.Clear();
 					arrayStart = new IntPtr();
 					result = IddkNativeMethods.Iddk_GetAdminGalleryInfo(m_hDevHandle, ref arrayStart, out arraySize, out usedSlots, out maxSlots);
 				}
@@ -1824,7 +1825,6 @@ namespace Iddk2000DotNet
 					if (enrollIds != null && arrayStart != IntPtr.Zero && arraySize > 0)
 					{
 						int ptrSize = Marshal.SizeOf(IntPtr.Zero);
-						enrollIds.Clear();
 						for (int i = 0; i < arraySize; i++)
 						{
 							long ptrValue = 0;

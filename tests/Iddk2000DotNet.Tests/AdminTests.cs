@@ -63,9 +63,14 @@ namespace Iddk2000DotNet.Tests
 			Assert.Equal(IddkResult.OK, api.SetUserRole("bob", IddkSystemRole.Admin));
 			Assert.Equal(new[] { "root", "bob" }, Admins());
 			Assert.Equal(IddkResult.OK, api.UnenrollAdmin("root"));
-			Assert.Equal(new[] { "bob" }, Admins());
+			List<string> admins = Admins();
+			Assert.Equal(new[] { "bob" }, admins);
 			Assert.Equal(IddkResult.OK, api.SetUserRole("bob", IddkSystemRole.User));
 			Assert.Equal(IddkResult.GAL_IdNotExist, api.UnenrollAdmin("bob"));
+			Assert.Equal(IddkResult.OK, api.SetUserRole("bob", IddkSystemRole.Admin));
+			Assert.Equal(IddkResult.OK, api.UnenrollAdmin("bob"));
+			Assert.Equal(IddkResult.OK, api.GetAdminGalleryInfo(admins, null, null, null));
+			Assert.Empty(admins);
 		}
 
 		[Fact]
