@@ -431,7 +431,7 @@ namespace Iddk2000DotNet
 		{
 			IddkResult result = IddkNativeMethods.Iddk_StartCapture(m_hDevHandle, captureMode, captureModeParam, qualityMode, operationMode, eyeSubtype, autoLeds, null, null);
 
-			if (captureProc != null)
+			if (captureProc != null && result == IddkResult.OK)
 			{
 				lock (_startCaptureMutex)
 				{

@@ -737,7 +737,7 @@ int Iddk_SleepDevice(void *h, int code, uint32_t arg)
 int Iddk_Recovery(void *h, int code)
 {
     GET(0);
-    if (code == 1) { d->s.status = Idle; d->s.result = 0; d->s.best = -1; }
+    if (code == 1) { d->s.status = d->s.status == Capturing ? Abort : Idle; d->s.result = 0; d->s.best = -1; }
     else if (code == 2) d->s.work = d->committed;
     else return InvalidParameter;
     return OK;

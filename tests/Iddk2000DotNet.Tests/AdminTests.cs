@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Iddk2000DotNet;
 using Xunit;
 
@@ -92,7 +93,9 @@ namespace Iddk2000DotNet.Tests
 		{
 			Assert.Equal(IddkResult.OK, api.InitCamera(null, null));
 			Assert.Equal(IddkResult.OK, api.LockDevice());
-			Assert.Equal(IddkResult.DEV_Locked, api.StartCapture(IddkCaptureMode.FrameBased, 3, IddkQualityMode.Normal, IddkCaptureOperationMode.AutoCapture, IddkEyeSubtype.Left, false, null, null));
+			ManualResetEventSlim calledBack = new ManualResetEventSlim();
+			Assert.Equal(IddkResult.DEV_Locked, api.StartCapture(IddkCaptureMode.FrameBased, 3, IddkQualityMode.Normal, IddkCaptureOperationMode.AutoCapture, IddkEyeSubtype.Left, false, (sender, images, status, result) => calledBack.Set(), null));
+			Assert.False(calledBack.Wait(100));
 			Assert.Equal(IddkResult.OK, api.UnlockDevice());
 			Capture(Eye(1));
 			Assert.Equal(IddkResult.OK, api.EnrollCapture("alice"));
@@ -118,6 +121,10 @@ namespace Iddk2000DotNet.Tests
 			Assert.Equal(IddkResult.GAL_IdNotExist, api.GetEnrolleeInfo("alice", new IddkTemplateInfo()));
 			Assert.Equal(IddkResult.OK, api.Recovery(IddkRecoveryCode.Camera));
 			Assert.Equal(IddkResult.SE_NoQualifiedFrame, api.EnrollCapture("alice"));
+			Assert.Equal(IddkResult.OK, api.StartCapture(IddkCaptureMode.FrameBased, 100, IddkQualityMode.Normal, IddkCaptureOperationMode.AutoCapture, IddkEyeSubtype.Left, false, null, null));
+			Assert.Equal(IddkResult.OK, api.Recovery(IddkRecoveryCode.Camera));
+			Assert.Equal(IddkResult.OK, api.GetCaptureStatus(out IddkCaptureStatus status));
+			Assert.Equal(IddkCaptureStatus.Abort, status);
 			Assert.Equal(IddkResult.InvalidParameter, api.Recovery((IddkRecoveryCode)7));
 		}
 
